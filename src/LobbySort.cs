@@ -64,7 +64,7 @@ namespace LobbySort
 
             Harmony.CreateAndPatchAll(typeof(LobbySort));
 
-            Logger.LogInfo("Plugin LobbySort v1.0.0 loadedsuccessfully.");
+            Logger.LogInfo("Plugin LobbySort v1.0.0 loaded successfully.");
         }
 
         [HarmonyPatch(typeof(MenuPageServerList), "OnRoomListUpdate")]
