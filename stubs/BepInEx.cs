@@ -1,6 +1,7 @@
 // Plain stand-in for BepInEx 5, the mod loader that hosts the plug-in in the game.
 // Only what LobbySort uses: the plug-in attribute, the plug-in base class, its settings file and its log.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using BepInEx.Configuration;
@@ -41,39 +42,34 @@ namespace BepInEx.Configuration
 {
     public class ConfigFile
     {
-        private readonly string path;
+        // What the file holds: "key = value" lines by [section] and key.
+        private readonly Dictionary<(string, string), string> values = new Dictionary<(string, string), string>();
 
         public ConfigFile(string path)
         {
-            this.path = path;
+            if (!File.Exists(path))
+                return;
+
+            string section = null;
+            foreach (string rawLine in File.ReadAllLines(path))
+            {
+                string line = rawLine.Trim();
+                int equals = line.IndexOf('=');
+                if (line.StartsWith("[") && line.EndsWith("]"))
+                    section = line.Substring(1, line.Length - 2).Trim();
+                else if (equals >= 0)
+                    values[(section, line.Substring(0, equals).Trim())] = line.Substring(equals + 1).Trim();
+            }
         }
 
         // Gives the value the file holds under [section] as "key = value", else the default.
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             var entry = new ConfigEntry<T> { Value = defaultValue };
-            if (!File.Exists(path))
-                return entry;
-
-            string currentSection = null;
-            foreach (string rawLine in File.ReadAllLines(path))
-            {
-                string line = rawLine.Trim();
-                if (line.StartsWith("[") && line.EndsWith("]"))
-                {
-                    currentSection = line.Substring(1, line.Length - 2).Trim();
-                    continue;
-                }
-
-                int equals = line.IndexOf('=');
-                if (currentSection != section || equals < 0 || line.Substring(0, equals).Trim() != key)
-                    continue;
-
-                string value = line.Substring(equals + 1).Trim();
+            if (values.TryGetValue((section, key), out string value))
                 entry.Value = typeof(T).IsEnum
                     ? (T)Enum.Parse(typeof(T), value, true)
                     : (T)Convert.ChangeType(value, typeof(T));
-            }
 
             return entry;
         }
