@@ -119,21 +119,21 @@ namespace LobbySort
 
             Type lobbyType = sampleLobby.GetType();
 
-            FieldInfo callbacks_lobbyName = lobbyType.GetField(
+            FieldInfo lobbyNameField = lobbyType.GetField(
                 "displayName",
                 BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
-            FieldInfo callbacks_lobbyPlayerCount = lobbyType.GetField(
+            FieldInfo playerCountField = lobbyType.GetField(
                 "playerCount",
                 BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
-            FieldInfo callbacks_lobbyPlayerSizeMax = lobbyType.GetField(
+            FieldInfo maxPlayersField = lobbyType.GetField(
                 "maxPlayers",
                 BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
-            if (callbacks_lobbyName == null ||
-                callbacks_lobbyPlayerCount == null ||
-                callbacks_lobbyPlayerSizeMax == null)
+            if (lobbyNameField == null ||
+                playerCountField == null ||
+                maxPlayersField == null)
             {
                 return;
             }
@@ -148,9 +148,9 @@ namespace LobbySort
                     int compareResult = CompareLobbys(
                         roomList[j],
                         roomList[j + 1],
-                        callbacks_lobbyName,
-                        callbacks_lobbyPlayerCount,
-                        callbacks_lobbyPlayerSizeMax,
+                        lobbyNameField,
+                        playerCountField,
+                        maxPlayersField,
                         sortDescending);
 
                     if (compareResult > 0)
@@ -169,7 +169,7 @@ namespace LobbySort
             object lobbyB,
             FieldInfo lobbyName,
             FieldInfo lobbyPlayerCount,
-            FieldInfo lobbyPlayerSizeMax,
+            FieldInfo maxPlayersField,
             bool reversed)
         {
             if (lobbyA == null)
@@ -208,10 +208,10 @@ namespace LobbySort
 
                 case SortType.LobbySize:
                     int aMaxPlayers =
-                        Convert.ToInt32(lobbyPlayerSizeMax.GetValue(lobbyA));
+                        Convert.ToInt32(maxPlayersField.GetValue(lobbyA));
 
                     int bMaxPlayers =
-                        Convert.ToInt32(lobbyPlayerSizeMax.GetValue(lobbyB));
+                        Convert.ToInt32(maxPlayersField.GetValue(lobbyB));
 
                     compareResult = aMaxPlayers.CompareTo(bMaxPlayers);
                     break;
@@ -221,13 +221,13 @@ namespace LobbySort
                         GetLobbyFillPercentage(
                             lobbyA,
                             lobbyPlayerCount,
-                            lobbyPlayerSizeMax);
+                            maxPlayersField);
 
                     double bFillPercentage =
                         GetLobbyFillPercentage(
                             lobbyB,
                             lobbyPlayerCount,
-                            lobbyPlayerSizeMax);
+                            maxPlayersField);
 
                     compareResult = aFillPercentage.CompareTo(bFillPercentage);
                     break;
@@ -248,10 +248,10 @@ namespace LobbySort
         static double GetLobbyFillPercentage(
             object lobby,
             FieldInfo playerCountField,
-            FieldInfo lobbyPlayerSizeMax)
+            FieldInfo maxPlayersField)
         {
             int maxPlayers =
-                Convert.ToInt32(lobbyPlayerSizeMax.GetValue(lobby));
+                Convert.ToInt32(maxPlayersField.GetValue(lobby));
 
             if (maxPlayers <= 0)
                 return 0;
