@@ -259,7 +259,7 @@ namespace LobbySort
             int playerCount =
                 Convert.ToInt32(playerCountField.GetValue(lobby));
 
-            return (double)playerCount / (double)maxPlayers;
+            return (double)playerCount / maxPlayers;
         }
 
         static bool IsKeywordLobby(
